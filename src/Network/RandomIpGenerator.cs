@@ -1,0 +1,247 @@
+/*
+ * Produces pseudo-random numbers with the middle-square method: the seed is squared, and the
+ * digits left after a third of them are cut from each end are read back as the result. The seed
+ * comes from the current time or from the caller, and the range, byte, IP and fractional helpers
+ * all start from the same squaring step. Every method reads seed, and none of them changes it.
+ */
+using System;
+using System.Net;
+
+namespace Network
+{
+    /// <summary>
+    /// Generate pseudo random numbers, and IP address.
+    /// </summary>
+    public class RandomIpGenerator
+    {
+        /// <summary>
+        /// random seed
+        /// </summary>
+        private long seed;
+	     /// <summary>
+	     /// initialization, create the seed from the current time
+	     /// </summary>
+	     public RandomIpGenerator()
+	     {
+             // The time parts are joined without padding. For example, day 5, hour 14, minute 3,
+             // second 9 and millisecond 42 give "5143942".
+             string str;
+
+             str = DateTime.Now.Day.ToString();
+             str += DateTime.Now.Hour.ToString();
+             str += DateTime.Now.Minute.ToString();
+             str += DateTime.Now.Second.ToString();
+             str += DateTime.Now.Millisecond.ToString();
+
+             seed = Int64.Parse(str);
+	     }
+        /// <summary>
+        /// initialization, input one number as seed
+        /// </summary>
+        public RandomIpGenerator(long st_seed)
+        {
+            seed = st_seed;
+        }
+
+        /// <summary>
+        /// generate one random number
+        /// </summary>
+	     public long NextValue()
+	     {
+             int i;
+             long _int;
+
+             _int = seed;
+
+             _int = _int * _int;
+
+             string _str = _int.ToString();
+
+             // k is a third of the digit count, rounded down. The loop keeps indices k up to, but
+             // not including, Length - k.
+             int k = (int)(_str.Length / 3);
+
+             string _seed = "";
+             // For example, seed 1234 squares to 1522756, which has seven digits, so k is 2.
+             // Indices 2 to 4 give "227", so the result is 227.
+             for (i = k; i < _str.Length - k; i++)
+             {
+                 _seed += _str[i];
+             }
+
+             _int = Int64.Parse(_seed);
+
+             return _int;
+	    }
+
+        /// <summary>
+        /// generate one random number make that is smaller then up
+        /// </summary>
+        public long NextBelow(long up)
+        {
+            int i;
+            long _int;
+
+            // A negative limit returns -1, so callers can't tell it apart from a drawn value.
+            if (up >= 0)
+            {
+                _int = seed;
+
+                _int = _int * _int;
+
+                string _str = _int.ToString();
+
+                int k = (int)(_str.Length / 3);
+
+                string _seed = "";
+                for (i = k; i < _str.Length - k; i++)
+                {
+                    _seed += _str[i];
+                }
+
+                _int = Int64.Parse(_seed);
+
+                return _int % up;
+            }
+            else
+            {
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// generate one random number between up  ·· down
+        /// </summary>
+        public long NextInRange(long up, long down)
+        {
+            int i;
+            long _int;
+
+            // Equal bounds skip the squaring and return the bound itself.
+            if (up == down)
+            {
+                return up;
+            }
+
+            // Only non-negative bounds with up at or below down are accepted; anything else
+            // returns -1.
+            if (up >= 0 && down >= 0 && up <= down)
+            {
+                _int = seed;
+
+                _int = _int * _int;
+
+                string _str = _int.ToString();
+
+                int k = (int)(_str.Length / 3);
+
+                string _seed = "";
+                for (i = k; i < _str.Length - k; i++)
+                {
+                    _seed += _str[i];
+                }
+
+                _int = Int64.Parse(_seed);
+
+                // The result falls from up up to, but not including, down. For example, 227 with
+                // bounds 10 and 20 gives 227 % 10 + 10 = 17.
+                return _int % (down - up) + up;
+            }
+            else
+            {
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// generate one random ip
+        /// </summary>
+        public IPAddress NextIpAddress(long up,long down)
+        {
+            long _m8 = NextInRange(up, down);
+
+            // The value is split into four base-255 digits, since 16581375 is 255³ and 65025 is
+            // 255².
+            long _c0 = _m8 / 16581375;
+            long _c1 = (_m8 % 16581375) / 65025;
+            // For example, 16581375 + 2·65025 + 3·255 + 4 gives 1, 2, 3 and 4, which parse as
+            // 1.2.3.4.
+            long _c2 = (_m8 - (_c0 * 255 * 255 * 255) - (_c1 * 255 * 255)) / 255;
+            long _c3 = _m8 - (_c0 * 255 * 255 * 255) - (_c1 * 255 * 255) - (_c2 * 255);
+
+            string _str = _c0.ToString() + "." + _c1.ToString() + "." + _c2.ToString() + "." + _c3.ToString();
+
+            IPAddress _ip = IPAddress.Parse(_str);
+
+            return _ip;
+        }
+
+        /// <summary>
+        /// create a random byte array
+        /// </summary>
+        /// <param name="buffer"></param>
+        public void FillRandomBytes(byte[] buffer)
+        {
+            long _int = 0;
+
+            // The chain starts from NextValue. Each byte then squares the value left by the
+            // previous byte, so the bytes depend on their order.
+            _int = NextValue() % 255;
+
+            for (int _cursor = 0; _cursor < buffer.Length; _cursor++)
+            {
+                _int = _int * _int;
+
+                string _str = _int.ToString();
+                int k = (int)(_str.Length / 3);
+                string _seed = "";
+                for (int i = k;i < _str.Length - k;i++)
+                {
+                    _seed += _str[i];
+                }
+
+                _int = Int64.Parse(_seed);
+
+                // Every byte is at most 254. For example, 227 squares to 51529, k is 1, and the
+                // middle digits "152" are stored.
+                _int = _int % 255;
+
+                buffer[_cursor] = (byte)_int;
+            }
+        }
+
+         /// <summary>
+        /// create a random parameter
+        /// </summary>
+        public double NextDouble()
+        {
+            long _int;
+            double _double;
+
+            // The draw comes from NextInRange, so it falls from 0 up to, but not including, 100000
+            // before it is squared again.
+            _int = NextInRange(0, 100000);
+
+            if (_int==100000)
+            {
+                return 1;
+            }
+
+            _int = _int * _int;
+
+            string _str = _int.ToString();
+
+            int k = (int)(_str.Length / 3);
+
+            string _seed = "2 ";
+            for (int i = k; i < _str.Length - k; i++)
+            {
+                _seed += _str[i];
+            }
+
+            _double = Double.Parse(_seed);
+
+            return _double;
+        }
+    }
+}
