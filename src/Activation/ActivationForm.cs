@@ -34,6 +34,13 @@ namespace Activation
 			InitializeComponent();
 		}
 
+		private void ActivationForm_Load(
+			object sender,
+			EventArgs e)
+		{
+			machineIdLabel.Text = ConfigLoader.Session.sb;
+		}
+
 		private void copyButton_Click(
 			object sender,
 			EventArgs e)
