@@ -374,7 +374,7 @@ namespace Activation
                     if (ok)
                     {
                         NativeMethods.StorageDescriptor descriptor = (NativeMethods.StorageDescriptor)Marshal.PtrToStructure(buffer, typeof(NativeMethods.StorageDescriptor));
-                        serial = Marshal.PtrToStringAnsi((IntPtr)(buffer.ToInt32() + (int)descriptor.SerialNumberOffset)).Trim();
+                        serial = Marshal.PtrToStringAnsi((IntPtr)(buffer.ToInt64() + (int)descriptor.SerialNumberOffset)).Trim();
                     }
                     Marshal.FreeHGlobal(buffer);
                     NativeMethods.CloseHandle((IntPtr)(long)handle);
