@@ -2,7 +2,7 @@
  * Produces pseudo-random numbers with the middle-square method: the seed is squared, and the
  * digits left after a third of them are cut from each end are read back as the result. The seed
  * comes from the current time or from the caller, and the range, byte, IP and fractional helpers
- * all start from the same squaring step. Every method reads seed, and none of them changes it.
+ * all start from the same squaring step. Each draw keeps its middle digits as the next seed.
  */
 using System;
 using System.Net;
@@ -70,6 +70,7 @@ namespace Network
              }
 
              _int = Int64.Parse(_seed);
+             seed = _int;
 
              return _int;
 	    }
@@ -100,6 +101,7 @@ namespace Network
                 }
 
                 _int = Int64.Parse(_seed);
+                seed = _int;
 
                 return _int % up;
             }
@@ -142,6 +144,7 @@ namespace Network
                 }
 
                 _int = Int64.Parse(_seed);
+                seed = _int;
 
                 // The result falls from up up to, but not including, down. For example, 227 with
                 // bounds 10 and 20 gives 227 % 10 + 10 = 17.
@@ -233,7 +236,7 @@ namespace Network
 
             int k = (int)(_str.Length / 3);
 
-            string _seed = "2 ";
+            string _seed = "0.";
             for (int i = k; i < _str.Length - k; i++)
             {
                 _seed += _str[i];
