@@ -48,7 +48,7 @@ static char *read_file(const char *path)
     return text;
 }
 
-/* Copies the line's text between from and to, spaces trimmed, into out. */
+/* Copies the line's text between from and to, spaces and line breaks trimmed, into out. */
 static void trimmed(const char *from, const char *to, char *out, size_t size)
 {
     size_t length;
@@ -56,7 +56,7 @@ static void trimmed(const char *from, const char *to, char *out, size_t size)
     {
         from++;
     }
-    while (to > from && (to[-1] == ' ' || to[-1] == '\t' || to[-1] == '\r'))
+    while (to > from && (to[-1] == ' ' || to[-1] == '\t' || to[-1] == '\r' || to[-1] == '\n'))
     {
         to--;
     }
@@ -78,14 +78,10 @@ static int find_key(const char *text, const char *section, const char *key, cons
     *section_end = NULL;
     while (*cursor != '\0')
     {
-        const char *end = strchr(cursor, '\n');
-        const char *next = end != NULL ? end + 1 : cursor + strlen(cursor);
+        const char *next = strchr(cursor, '\n');
         const char *equals;
-        if (end == NULL)
-        {
-            end = next;
-        }
-        trimmed(cursor, end, name, sizeof name);
+        next = next != NULL ? next + 1 : cursor + strlen(cursor);
+        trimmed(cursor, next, name, sizeof name);
         if (name[0] == '[')
         {
             char *close = strchr(name, ']');
@@ -102,7 +98,7 @@ static int find_key(const char *text, const char *section, const char *key, cons
         else if (inside)
         {
             *section_end = next;
-            equals = memchr(cursor, '=', (size_t)(end - cursor));
+            equals = memchr(cursor, '=', (size_t)(next - cursor));
             if (equals != NULL)
             {
                 trimmed(cursor, equals, name, sizeof name);
@@ -124,15 +120,9 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
 {
     char *text = read_file(filePath);
     const char *section_end, *line, *line_end;
-    if (size <= 0)
-    {
-        free(text);
-        return 0;
-    }
     if (find_key(text, section, key, &section_end, &line, &line_end))
     {
-        trimmed(memchr(line, '=', (size_t)(line_end - line)) + 1, line_end[-1] == '\n' ? line_end - 1 : line_end,
-                result, (size_t)size);
+        trimmed(memchr(line, '=', (size_t)(line_end - line)) + 1, line_end, result, (size_t)size);
     }
     else
     {
