@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using Network;
 using Xunit;
@@ -35,10 +36,11 @@ namespace Activation.Tests
         }
 
         [Fact]
-        public void NextIpAddressSplitsTheDrawIntoBase255Parts()
+        public void NextIpAddressSplitsTheDrawIntoBase256Parts()
         {
-            long value = 16581375 + 2 * 65025 + 3 * 255 + 4;
+            long value = 16777216 + 2 * 65536 + 3 * 256 + 4;
             Assert.Equal(IPAddress.Parse("1.2.3.4"), new RandomIpGenerator(1234).NextIpAddress(value, value));
+            Assert.Equal(IPAddress.Parse("255.255.255.255"), new RandomIpGenerator(1234).NextIpAddress(4294967295, 4294967295));
             Assert.Equal(IPAddress.Parse("0.0.0.227"), new RandomIpGenerator(1234).NextIpAddress(0, 1000));
         }
 
@@ -59,6 +61,17 @@ namespace Activation.Tests
             Assert.Equal(0.152, first);
             Assert.InRange(second, 0, 1);
             Assert.NotEqual(first, second);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0.152, new RandomIpGenerator(1234).NextDouble());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -83,8 +83,8 @@ namespace Network
             int i;
             long _int;
 
-            // A negative limit returns -1, so callers can't tell it apart from a drawn value.
-            if (up >= 0)
+            // A limit at or below zero returns -1, so callers can't tell it apart from a drawn value.
+            if (up > 0)
             {
                 _int = seed;
 
@@ -163,14 +163,14 @@ namespace Network
         {
             long _m8 = NextInRange(up, down);
 
-            // The value is split into four base-255 digits, since 16581375 is 255³ and 65025 is
-            // 255².
-            long _c0 = _m8 / 16581375;
-            long _c1 = (_m8 % 16581375) / 65025;
-            // For example, 16581375 + 2·65025 + 3·255 + 4 gives 1, 2, 3 and 4, which parse as
+            // The value is split into four base-256 digits, since 16777216 is 256³ and 65536 is
+            // 256².
+            long _c0 = _m8 / 16777216;
+            long _c1 = (_m8 % 16777216) / 65536;
+            // For example, 16777216 + 2·65536 + 3·256 + 4 gives 1, 2, 3 and 4, which parse as
             // 1.2.3.4.
-            long _c2 = (_m8 - (_c0 * 255 * 255 * 255) - (_c1 * 255 * 255)) / 255;
-            long _c3 = _m8 - (_c0 * 255 * 255 * 255) - (_c1 * 255 * 255) - (_c2 * 255);
+            long _c2 = (_m8 - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256)) / 256;
+            long _c3 = _m8 - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256) - (_c2 * 256);
 
             string _str = _c0.ToString() + "." + _c1.ToString() + "." + _c2.ToString() + "." + _c3.ToString();
 
@@ -242,7 +242,7 @@ namespace Network
                 _seed += _str[i];
             }
 
-            _double = Double.Parse(_seed);
+            _double = Double.Parse(_seed, System.Globalization.CultureInfo.InvariantCulture);
 
             return _double;
         }
