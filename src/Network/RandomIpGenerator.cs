@@ -59,7 +59,7 @@ namespace Network
 
              // k is a third of the digit count, rounded down. The loop keeps indices k up to, but
              // not including, Length - k.
-             int k = (int)(_str.Length / 3);
+             int k = _str.Length / 3;
 
              string _seed = "";
              // For example, seed 1234 squares to 1522756, which has seven digits, so k is 2.
@@ -76,7 +76,7 @@ namespace Network
 	    }
 
         /// <summary>
-        /// generate one random number make that is smaller then up
+        /// generate one random number that is smaller than up
         /// </summary>
         public long NextBelow(long up)
         {
@@ -92,7 +92,7 @@ namespace Network
 
                 string _str = _int.ToString();
 
-                int k = (int)(_str.Length / 3);
+                int k = _str.Length / 3;
 
                 string _seed = "";
                 for (i = k; i < _str.Length - k; i++)
@@ -112,22 +112,22 @@ namespace Network
         }
 
         /// <summary>
-        /// generate one random number between up  ·· down
+        /// generate one random number between low and high
         /// </summary>
-        public long NextInRange(long up, long down)
+        public long NextInRange(long low, long high)
         {
             int i;
             long _int;
 
             // Equal bounds skip the squaring and return the bound itself.
-            if (up == down)
+            if (low == high)
             {
-                return up;
+                return low;
             }
 
-            // Only non-negative bounds with up at or below down are accepted; anything else
+            // Only non-negative bounds with low at or below high are accepted; anything else
             // returns -1.
-            if (up >= 0 && down >= 0 && up <= down)
+            if (low >= 0 && high >= 0 && low <= high)
             {
                 _int = seed;
 
@@ -135,7 +135,7 @@ namespace Network
 
                 string _str = _int.ToString();
 
-                int k = (int)(_str.Length / 3);
+                int k = _str.Length / 3;
 
                 string _seed = "";
                 for (i = k; i < _str.Length - k; i++)
@@ -146,9 +146,9 @@ namespace Network
                 _int = Int64.Parse(_seed);
                 seed = _int;
 
-                // The result falls from up up to, but not including, down. For example, 227 with
+                // The result falls from low up to, but not including, high. For example, 227 with
                 // bounds 10 and 20 gives 227 % 10 + 10 = 17.
-                return _int % (down - up) + up;
+                return _int % (high - low) + low;
             }
             else
             {
@@ -159,24 +159,22 @@ namespace Network
         /// <summary>
         /// generate one random ip
         /// </summary>
-        public IPAddress NextIpAddress(long up,long down)
+        public IPAddress NextIpAddress(long low,long high)
         {
-            long _m8 = NextInRange(up, down);
+            long _value = NextInRange(low, high);
 
             // The value is split into four base-256 digits, since 16777216 is 256³ and 65536 is
             // 256².
-            long _c0 = _m8 / 16777216;
-            long _c1 = (_m8 % 16777216) / 65536;
+            long _c0 = _value / 16777216;
+            long _c1 = (_value % 16777216) / 65536;
             // For example, 16777216 + 2·65536 + 3·256 + 4 gives 1, 2, 3 and 4, which parse as
             // 1.2.3.4.
-            long _c2 = (_m8 - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256)) / 256;
-            long _c3 = _m8 - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256) - (_c2 * 256);
+            long _c2 = (_value - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256)) / 256;
+            long _c3 = _value - (_c0 * 256 * 256 * 256) - (_c1 * 256 * 256) - (_c2 * 256);
 
             string _str = _c0.ToString() + "." + _c1.ToString() + "." + _c2.ToString() + "." + _c3.ToString();
 
-            IPAddress _ip = IPAddress.Parse(_str);
-
-            return _ip;
+            return IPAddress.Parse(_str);
         }
 
         /// <summary>
@@ -196,7 +194,7 @@ namespace Network
                 _int = _int * _int;
 
                 string _str = _int.ToString();
-                int k = (int)(_str.Length / 3);
+                int k = _str.Length / 3;
                 string _seed = "";
                 for (int i = k;i < _str.Length - k;i++)
                 {
@@ -219,7 +217,6 @@ namespace Network
         public double NextDouble()
         {
             long _int;
-            double _double;
 
             // The draw comes from NextInRange, so it falls from 0 up to, but not including, 100000
             // before it is squared again.
@@ -234,7 +231,7 @@ namespace Network
 
             string _str = _int.ToString();
 
-            int k = (int)(_str.Length / 3);
+            int k = _str.Length / 3;
 
             string _seed = "0.";
             for (int i = k; i < _str.Length - k; i++)
@@ -242,9 +239,7 @@ namespace Network
                 _seed += _str[i];
             }
 
-            _double = Double.Parse(_seed, System.Globalization.CultureInfo.InvariantCulture);
-
-            return _double;
+            return Double.Parse(_seed, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
