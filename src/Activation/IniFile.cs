@@ -298,7 +298,7 @@ namespace Activation
             {
                 System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                 System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-                byte[] hash = md5.ComputeHash((System.IO.Stream)stream);
+                byte[] hash = md5.ComputeHash(stream);
                 string result = BitConverter.ToString(hash);
                 result = result.Replace(StringDecoder.Decode(","), StringDecoder.Decode(""));
                 return result;
